@@ -1,20 +1,12 @@
 // Stand-in for the BepInEx mod loader: the plugin attribute and a base class whose Logger writes lines out.
-using System;
+namespace BepInEx;
 
-namespace BepInEx
+public class BepInPlugin(string guid, string name, string version) : System.Attribute;
+
+public class BaseUnityPlugin
 {
-    public class BepInPlugin : Attribute
+    protected static class Logger
     {
-        public BepInPlugin(string guid, string name, string version)
-        {
-        }
-    }
-
-    public class BaseUnityPlugin
-    {
-        protected static class Logger
-        {
-            public static void LogInfo(object data) => Console.WriteLine(data);
-        }
+        public static void LogInfo(object data) => System.Console.WriteLine(data);
     }
 }

@@ -1,5 +1,5 @@
-// Plain stand-in for the game's classes that the plugin names, with the state that its hooks change.
-// Entertain, Discipline and RespondToHit keep the IL layout that the plugin's IL hooks look for.
+// Plain stand-in for the game's classes that the plugin names, with the state its hooks change; Entertain,
+// Discipline and RespondToHit keep the IL layout that its IL hooks look for.
 using System.Collections.Generic;
 using GridEditor;
 using UnityEngine;
@@ -13,7 +13,7 @@ namespace GridEditor
             None
         }
 
-        public List<FTK_proficiencyTable.ID> m_ProficiencyIDs = new List<FTK_proficiencyTable.ID>();
+        public List<FTK_proficiencyTable.ID> m_ProficiencyIDs = new();
 
         public List<FTK_proficiencyTable.ID> GetProficiencyIDs() => m_ProficiencyIDs;
     }
@@ -32,7 +32,7 @@ namespace GridEditor
 
     public class FTK_proficiencyTableDB
     {
-        public static FTK_proficiencyTableDB GetDB() => new FTK_proficiencyTableDB();
+        public static FTK_proficiencyTableDB GetDB() => new();
 
         // Sweep is the one attack aimed at the whole party.
         public FTK_proficiencyTable GetEntry(FTK_proficiencyTable.ID _id)
@@ -53,7 +53,7 @@ public class CharacterStats
 
 public class CharacterOverworld
 {
-    public CharacterStats m_CharacterStats = new CharacterStats();
+    public CharacterStats m_CharacterStats = new();
 }
 
 public class CharacterDummy
@@ -64,7 +64,7 @@ public class CharacterDummy
         All
     }
 
-    public CharacterOverworld m_CharacterOverworld = new CharacterOverworld();
+    public CharacterOverworld m_CharacterOverworld = new();
 
     public void RespondToHit(int _damage)
     {
@@ -99,29 +99,24 @@ public class CharacterSkills
 
 public class CharacterEventListener
 {
-    public FTK_itembase m_Weapon = new FTK_itembase();
+    public FTK_itembase m_Weapon = new();
 }
 
-public class EnemyAttackDecision
+public class EnemyAttackDecision(FTK_proficiencyTable.ID _id)
 {
-    public FTK_proficiencyTable.ID m_ProficiencyID;
-
-    public EnemyAttackDecision(FTK_proficiencyTable.ID _id)
-    {
-        m_ProficiencyID = _id;
-    }
+    public FTK_proficiencyTable.ID m_ProficiencyID = _id;
 }
 
 public class EnemyDummy
 {
-    public CharacterEventListener m_EventListener = new CharacterEventListener();
+    public CharacterEventListener m_EventListener = new();
 
     public EnemyAttackDecision SetAttackDecision() => new EnemyAttackDecision(m_EventListener.m_Weapon.GetProficiencyIDs()[0]);
 }
 
 public class EncounterSession
 {
-    public static EncounterSession Instance = new EncounterSession();
+    public static EncounterSession Instance = new();
 
     public bool m_PlayersTaunting;
 
@@ -152,9 +147,9 @@ public class TownManager
         Market
     }
 
-    public List<FTK_itembase> m_TownMarketItems = new List<FTK_itembase>();
-    public List<FTK_itembase> m_NightMarketItems = new List<FTK_itembase>();
-    public List<FTK_itembase> m_DungeonMerchItems = new List<FTK_itembase>();
+    public List<FTK_itembase> m_TownMarketItems = new();
+    public List<FTK_itembase> m_NightMarketItems = new();
+    public List<FTK_itembase> m_DungeonMerchItems = new();
 
     public void CreateNewShopInventoryForPOI(MiniHexInfo _poi, List<FTK_itembase.ID> _baseItems, List<int> _shopQuantities, List<ShopType> _shops, bool _townMarket, bool _nightMarket, bool _dungeonMerch, string _marketLookup = "")
     {

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -8,18 +9,14 @@ using static GridEditor.FTK_proficiencyTable;
 public class PluginTests
 {
     // The host loads the plugin once; hooks would stack if Awake ran twice.
-    static PluginTests()
-    {
-        typeof(FTKtest.Plugin).GetMethod("Awake", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(new FTKtest.Plugin(), null);
-    }
+    static PluginTests() => typeof(FTKtest.Plugin).GetMethod("Awake", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(new FTKtest.Plugin(), null);
 
-    private static CharacterDummy Dummy(int focus, out CharacterStats stats)
+    // Focus after a gain, of a party member below its maximum of 3 and of one at it.
+    private static int[] FocusAfter(Action<List<CharacterDummy>> gain)
     {
-        var dummy = new CharacterDummy();
-        stats = dummy.m_CharacterOverworld.m_CharacterStats;
-        stats.m_FocusPoints = focus;
-        stats.MaxFocus = 3;
-        return dummy;
+        var party = new[] { 1, 3 }.Select(focus => new CharacterDummy { m_CharacterOverworld = { m_CharacterStats = { m_FocusPoints = focus, MaxFocus = 3 } } }).ToList();
+        gain(party);
+        return party.Select(dummy => dummy.m_CharacterOverworld.m_CharacterStats.m_FocusPoints).ToArray();
     }
 
     [Fact]
@@ -31,29 +28,18 @@ public class PluginTests
     }
 
     [Fact]
-    public void DisciplineAddsNoFocusAtTheMaximum()
-    {
-        CharacterSkills.Discipline(new List<CharacterDummy> { Dummy(1, out var below), Dummy(3, out var full) });
-        Assert.Equal(new[] { 2, 3 }, new[] { below.m_FocusPoints, full.m_FocusPoints });
-    }
+    public void DisciplineAddsNoFocusAtTheMaximum() => Assert.Equal(new[] { 2, 3 }, FocusAfter(CharacterSkills.Discipline));
 
     [Fact]
-    public void BeingHitAddsNoFocusAtTheMaximum()
-    {
-        Dummy(1, out var below).RespondToHit(5);
-        Dummy(3, out var full).RespondToHit(5);
-        Assert.Equal(new[] { 2, 3 }, new[] { below.m_FocusPoints, full.m_FocusPoints });
-    }
+    public void BeingHitAddsNoFocusAtTheMaximum() => Assert.Equal(new[] { 2, 3 }, FocusAfter(party => party.ForEach(dummy => dummy.RespondToHit(5))));
 
     [Fact]
     public void TauntedEnemyPicksNoAttackAimedAtAll()
     {
-        var enemy = new EnemyDummy();
-        var attacks = enemy.m_EventListener.m_Weapon.m_ProficiencyIDs;
-        attacks.AddRange(new[] { ID.Sweep, ID.Strike });
+        var enemy = new EnemyDummy { m_EventListener = { m_Weapon = { m_ProficiencyIDs = { ID.Sweep, ID.Strike } } } };
         EncounterSession.Instance.m_PlayersTaunting = true;
         Assert.Equal(ID.Strike, enemy.SetAttackDecision().m_ProficiencyID);
-        attacks.Remove(ID.Strike);
+        enemy.m_EventListener.m_Weapon.m_ProficiencyIDs.Remove(ID.Strike);
         Assert.Equal(ID.None, enemy.SetAttackDecision().m_ProficiencyID);
         EncounterSession.Instance.m_PlayersTaunting = false;
         Assert.Equal(ID.Sweep, enemy.SetAttackDecision().m_ProficiencyID);
@@ -62,7 +48,7 @@ public class PluginTests
     [Fact]
     public void OnlyDungeonMerchantsStockMore()
     {
-        MiniHexInfo dungeon = new MiniHexInfo(), town = new MiniHexInfo();
+        MiniHexInfo dungeon = new(), town = new();
         new TownManager().CreateNewShopInventoryForPOI(dungeon, null, new List<int> { 1, 2, 3 }, null, false, false, true);
         new TownManager().CreateNewShopInventoryForPOI(town, null, new List<int> { 1, 2, 3 }, null, true, false, false);
         Assert.Equal(new[] { 15, 10, 15 }, dungeon.m_ShopQuantities);
@@ -72,7 +58,7 @@ public class PluginTests
     [Fact]
     public void DungeonMerchantsDrawEachItemOfEveryMarketOnce()
     {
-        FTK_itembase sword = new FTK_itembase(), shield = new FTK_itembase(), potion = new FTK_itembase();
+        FTK_itembase sword = new(), shield = new(), potion = new();
         var manager = new TownManager { m_TownMarketItems = { sword, shield }, m_NightMarketItems = { shield, potion }, m_DungeonMerchItems = { potion } };
         var items = manager.GetFilteredMarketAllItems(1, false, false, true, false);
         Assert.True(items.Count == 3 && items.ToHashSet().SetEquals(new[] { sword, shield, potion }));
