@@ -41,7 +41,7 @@ namespace FTKtest
                 cursor.Next.OpCode = Mono.Cecil.Cil.OpCodes.Ldc_I4_6;
                 cursor.Index += 1;
                 cursor.Next.OpCode = Mono.Cecil.Cil.OpCodes.Ldc_I4_S;
-                cursor.Next.Operand = 9;
+                cursor.Next.Operand = (sbyte)9;
             };
 
             IL.CharacterSkills.Discipline += (il) => {

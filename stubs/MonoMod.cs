@@ -136,8 +136,7 @@ public class HookPoint(string typeColonName)
                 Instruction target => labels[target],
                 MemberReference member => original.Module.ResolveMember(member.MetadataToken.ToInt32()),
                 VariableDefinition variable => (byte)variable.Index,
-                var given when instruction.OpCode.Code == Code.Ldc_I4_S => Convert.ToSByte(given),
-                var given when instruction.OpCode.OperandType == OperandType.ShortInlineVar => Convert.ToByte(given),
+                var given when instruction.OpCode.Code == Code.Ldc_I4_S => (sbyte)given,
                 var given => given
             };
             yield return new CodeInstruction((System.Reflection.Emit.OpCode)typeof(System.Reflection.Emit.OpCodes).GetField(instruction.OpCode.Code.ToString()).GetValue(null), operand) { labels = { labels[instruction] } };
