@@ -55,7 +55,7 @@ namespace FTKtest
                 cursor.Index += 4;
                  // Branch target is taken before Remove, so the offset counts from the unmodified
                  // layout.
-                 var c = cursor.Body.Instructions[(cursor.Index)+8];
+                 var pastFocusGain = cursor.Body.Instructions[cursor.Index + 8];
                     cursor.Remove();
                     //gets MaxFocus value, uses it if bigger than FocusPoints
                     cursor.Emit(Mono.Cecil.Cil.OpCodes.Stloc_S, (byte)3); 
@@ -66,7 +66,7 @@ namespace FTKtest
                     cursor.Emit(Mono.Cecil.Cil.OpCodes.Ldloc_S,(byte)3);
                     // Jumps past the focus gain when MaxFocus <= current focus, so recovery stops
                     // at the character's maximum.
-                    cursor.Emit(Mono.Cecil.Cil.OpCodes.Ble_S,c);
+                    cursor.Emit(Mono.Cecil.Cil.OpCodes.Ble_S, pastFocusGain);
             };
 
             IL.CharacterDummy.RespondToHit += (il) => {
@@ -79,7 +79,7 @@ namespace FTKtest
                 cursor.Index += 3;
                  // Same as the Discipline hook, but the dummy sits in local 24 and the target is
                  // 16 instructions ahead.
-                 var c = cursor.Body.Instructions[(cursor.Index)+16];
+                 var pastFocusGain = cursor.Body.Instructions[cursor.Index + 16];
                     cursor.Remove();
                     //gets MaxFocus value, uses it if bigger than FocusPoints
                     cursor.Emit(Mono.Cecil.Cil.OpCodes.Stloc_S, (byte)3); 
@@ -88,7 +88,7 @@ namespace FTKtest
                     cursor.Emit(Mono.Cecil.Cil.OpCodes.Ldfld, typeof(CharacterOverworld).GetField("m_CharacterStats"));
                     cursor.Emit(Mono.Cecil.Cil.OpCodes.Callvirt, typeof(CharacterStats).GetMethod("get_MaxFocus"));
                     cursor.Emit(Mono.Cecil.Cil.OpCodes.Ldloc_S,(byte)3);
-                    cursor.Emit(Mono.Cecil.Cil.OpCodes.Ble_S,c);
+                    cursor.Emit(Mono.Cecil.Cil.OpCodes.Ble_S, pastFocusGain);
             };
 
             On.EnemyDummy.SetAttackDecision += GetSetModified;
