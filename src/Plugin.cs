@@ -127,7 +127,7 @@ namespace FTKtest
             foreach (FTK_proficiencyTable.ID p in proficiencies)
             {
                 FTK_proficiencyTable target = FTK_proficiencyTableDB.GetDB().GetEntry(p);
-                if((target.m_Target != CharacterDummy.TargetType.All))
+                if (target.m_Target != CharacterDummy.TargetType.All)
                 {
                     validHits.Add(p);
                 }
