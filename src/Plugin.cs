@@ -91,7 +91,7 @@ namespace FTKtest
                     cursor.Emit(Mono.Cecil.Cil.OpCodes.Ble_S, pastFocusGain);
             };
 
-            On.EnemyDummy.SetAttackDecision += GetSetModified;
+            On.EnemyDummy.SetAttackDecision += SetAttackDecisionModified;
 
             On.TownManager.CreateNewShopInventoryForPOI += CreateNewShopInventoryForPOIModified;
 
@@ -135,21 +135,21 @@ namespace FTKtest
             return validHits;
         }
 
-        private EnemyAttackDecision GetSetModified(On.EnemyDummy.orig_SetAttackDecision orig, EnemyDummy self)
+        private EnemyAttackDecision SetAttackDecisionModified(On.EnemyDummy.orig_SetAttackDecision orig, EnemyDummy self)
         {
             // While anyone taunts, the enemy picks only from attacks not aimed at All; with none
             // left it gets ID.None.
             if (EncounterSession.Instance.AnyPlayersTaunting())
             {
-                var x = NoAOEAttack(self);
-                FTK_proficiencyTable.ID i = FTK_proficiencyTable.ID.None;
-                if (x.Count > 0)
+                var validHits = NoAOEAttack(self);
+                FTK_proficiencyTable.ID attack = FTK_proficiencyTable.ID.None;
+                if (validHits.Count > 0)
                 {
                     Logger.LogInfo("Taunt-Compatible attack detected!");
                     // Max is exclusive, so the index is always in range.
-                    i = x[UnityEngine.Random.Range(0, x.Count)];
+                    attack = validHits[UnityEngine.Random.Range(0, validHits.Count)];
                 }
-                return new EnemyAttackDecision(i);
+                return new EnemyAttackDecision(attack);
             }
             else return orig(self);
 
